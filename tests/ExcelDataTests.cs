@@ -56,19 +56,22 @@ public class ExcelDataTests
     [Fact]
     public void LoadData_ReimportMergesIntoTheExistingList_AndKeepsWhatTheFileLacks()
     {
-        var existing = _importer.ImportData(Workbooks.Write(
+        // Loaded before the templates, as the help's steps allow: the submodel is invalid then.
+        var existing = new ExcelDataImporter([]).ImportData(Workbooks.Write(
             ("products", [["id", "name", "aasid"], ["P1", "Old name", "urn:aas:1"], ["OLD", "Gone", "urn:aas:2"]]),
             ("Mechanics", [["id", "template", "aasid", "Length", "Width"], ["P1", "TemplateA", "urn:sm:1", "100", "50"]])));
 
         var merged = _importer.ImportData(Workbooks.Write(
             ("products", [["id", "name"], ["P1", "New name"]]),
             ("Mechanics", [["id", "template", "Length", "Width"], ["P1", "TemplateA", "", "60"]])), existing);
+        new ValidationService().Validate(merged);
 
         var p1 = Assert.Single(merged);
         Assert.Same(existing[0], p1);
         Assert.Equal(("New name", "urn:aas:1"), (p1.Name, p1.AasId));
         var mechanics = p1.Submodels["Mechanics"];
         Assert.Equal(("urn:sm:1", "100", "60"), (mechanics.AasId, mechanics.Items["length"].RawValue, mechanics.Items["width"].RawValue));
+        Assert.Equal(("urn:stand-in:template:A", ValidationCode.Ok), (mechanics.Template.Id, mechanics.Validation.Code));
     }
 
     [Fact]

@@ -160,9 +160,10 @@ namespace Zenmetor.AAS.Mnestix.EtlDemonstrator.Library.DataAccess
                 {
                     existingSub.Template = excelSub.Template ?? existingSub.Template;
                     existingSub.AasId = excelSub.AasId ?? existingSub.AasId;
-                    // Duplicate status is always taken from the current import, so a flag from an
-                    // earlier import is cleared once the file has fixed it.
+                    // Duplicate status and the template check are always taken from the current
+                    // import, so a flag from an earlier import is cleared once it no longer holds.
                     existingSub.IsDuplicate = excelSub.IsDuplicate;
+                    existingSub.Validation = excelSub.Validation;
 
                     foreach (var itemKvp in excelSub.Items)
                     {
