@@ -45,18 +45,19 @@ namespace ExcelDataReader
             var first = true;
             while (reader.Read())
             {
+                var isHeader = configuration.UseHeaderRow && first;
+                first = false;
+
                 // Rows can be wider than the ones before them, so columns are added as needed.
                 while (table.Columns.Count < reader.FieldCount)
                 {
-                    table.Columns.Add(ColumnName(table, configuration.UseHeaderRow && first ? reader.GetValue(table.Columns.Count) : null), typeof(object));
+                    table.Columns.Add(ColumnName(table, isHeader ? reader.GetValue(table.Columns.Count) : null), typeof(object));
                 }
 
-                if (configuration.UseHeaderRow && first)
+                if (isHeader)
                 {
-                    first = false;
                     continue;
                 }
-                first = false;
 
                 var row = table.NewRow();
                 for (var i = 0; i < reader.FieldCount; i++)

@@ -212,8 +212,11 @@ IResult Delete<T>(Dictionary<string, T> items, string id)
     return Nothing();
 }
 
-JsonObject? FindTemplate(string id) => templates.OfType<JsonObject>()
-    .FirstOrDefault(t => (string?)t["id"] == id || (string?)t["id"] == Decode(id));
+JsonObject? FindTemplate(string id)
+{
+    var decoded = Decode(id);
+    return templates.OfType<JsonObject>().FirstOrDefault(t => (string?)t["id"] == id || (string?)t["id"] == decoded);
+}
 
 // Stores an instance of the template under a fresh id and references it from the shell.
 JsonObject AddInstance(JsonObject shell, JsonObject template)
