@@ -28,9 +28,9 @@ public partial class UploadResultsForm : Form
     private ContextMenuStrip _nodeContextMenu;
 
     /// <summary>
-    /// Characters that end an extracted id token: space, tab, '-' and '&gt;'.
+    /// Characters that end an extracted id token: space and tab.
     /// </summary>
-    private static readonly char[] _splitSeparators = new char[] { ' ', '\t', '-', '>' };
+    private static readonly char[] _splitSeparators = new char[] { ' ', '\t' };
 
     public UploadResultsForm(List<ProductUploadResult> results)
     {
@@ -309,7 +309,7 @@ public partial class UploadResultsForm : Form
                 // after the marker trims to urn:a Thumbnail: ..., and splitting yields urn:a as
                 // the first token.
                 var candidate = text.Substring(idx + marker.Length).Trim();
-                // Remove extra separators like ')' or trailing text
+                // Remove trailing text such as the thumbnail part
                 var tokens = candidate.Split(_splitSeparators, StringSplitOptions.RemoveEmptyEntries);
                 // When nothing follows the marker there are no tokens and the empty candidate is
                 // returned, not null.
