@@ -96,7 +96,13 @@ public class ExcelDataTests
             Assert.Equal(["products", "Mechanics"], Enumerable.Range(0, workbook.NumberOfSheets).Select(workbook.GetSheetName));
         }
         static string Describe(Product p) => $"{p.ID}|{p.ParentId}|{p.AasId}|{p.Name}|{p.Type}|{p.Submodels["Mechanics"].AasId}|"
-            + $"{p.Submodels["Mechanics"].Template.Id}|{p.Submodels["Mechanics"].Items["length"].RawValue}|{p.Submodels["Mechanics"].Items["width"].RawValue}";
-        Assert.Equal(products.Select(Describe), _importer.ImportData(path).Select(Describe));
+            + $"{p.Submodels["Mechanics"].Template.Id}|{string.Join(",", p.Submodels["Mechanics"].Items.Select(i => $"{i.Key}={i.Value.RawValue}"))}";
+        var reloaded = _importer.ImportData(path);
+        Assert.Equal(products.Select(Describe), reloaded.Select(Describe));
+
+        // Exported again, the sheet keeps the same columns: the aasid column is not read back as an item.
+        ExcelDataExporter.ExportProductsToExcel(reloaded, path);
+        using var again = File.OpenRead(path);
+        Assert.Equal(["id", "template", "aasid", "Length", "Width"], new XSSFWorkbook(again).GetSheet("Mechanics").GetRow(0).Cells.Select(c => c.StringCellValue));
     }
 }

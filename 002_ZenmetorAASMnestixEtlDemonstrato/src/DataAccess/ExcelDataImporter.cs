@@ -345,14 +345,13 @@ namespace Zenmetor.AAS.Mnestix.EtlDemonstrator.Library.DataAccess
                 // Now read columns
                 var submodel = product.Submodels[submodelNameOriginal];
 
-                // The aasid column is not skipped, so it is also stored as an item next to
-                // Submodel.AasId.
                 foreach (var colName in columnNames)
                 {
-                    // Skip known columns
+                    // Skip known columns; the aasid column is already held in Submodel.AasId.
                     if (
                         !IsColumnNameMatch(colName, ConfigConstants.ColumnId)
                         && !IsColumnNameMatch(colName, ConfigConstants.ColumnTemplate)
+                        && !IsColumnNameMatch(colName, ConfigConstants.ColumnAasId)
                     )
                     {
                         string colValue = SafeGetString(row, colName);
