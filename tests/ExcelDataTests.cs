@@ -17,7 +17,8 @@ public class ExcelDataTests
             ("Products", [["id", "name", "type", "parentid"], ["P1", "Product One", "Physical", ""], ["P2", "Product Two", "Virtual", "P1"]]),
             ("Mechanics", [["id", "template", "Length", "Width"], ["P1", "TemplateA", "100", "50"], ["P1", "TemplateA", "1", "1"],
                 ["P2", "TemplateC", "200", "80"], ["P3", "TemplateA", "150", "60"]]),
-            ("Electronics", [["id", "template", "Voltage"], ["P1", "", "230"]])));
+            ("Electronics", [["id", "template", "Voltage"], ["P1", "", "230"]]),
+            ("Notes", [["id", "Text"], ["P1", "No template column"]])));
 
         var summary = new ValidationService().Validate(products);
 
@@ -37,8 +38,9 @@ public class ExcelDataTests
         Assert.Equal("150", none.Submodels["Mechanics"].Items["length"].RawValue);
         Assert.Equal("230", none.Submodels["Electronics"].Items["voltage"].RawValue);
         Assert.Equal(ValidationCode.Invalid, none.Submodels["Electronics"].Validation.Code);
+        Assert.Equal(("No template column", ValidationCode.Invalid), (none.Submodels["Notes"].Items["text"].RawValue, none.Submodels["Notes"].Validation.Code));
 
-        Assert.Equal((3, 0, 4, 3, 7), (summary.TotalProducts, summary.InvalidProducts, summary.TotalSubmodels, summary.InvalidSubmodels, summary.TotalItems));
+        Assert.Equal((3, 0, 5, 4, 8), (summary.TotalProducts, summary.InvalidProducts, summary.TotalSubmodels, summary.InvalidSubmodels, summary.TotalItems));
     }
 
     [Fact]

@@ -318,8 +318,9 @@ namespace Zenmetor.AAS.Mnestix.EtlDemonstrator.Library.DataAccess
                     };
 
                     // When the name is not found, foundTemplateId is null, so the TemplateRef
-                    // still keeps the name but carries no id.
-                    if (!_displayNameToIdMap.TryGetValue(templateName, out var foundTemplateId))
+                    // still keeps the name but carries no id; a sheet without a template column
+                    // looks up an empty name.
+                    if (!_displayNameToIdMap.TryGetValue(templateName ?? string.Empty, out var foundTemplateId))
                     {
                         newSubmodel.Validation.Code = ValidationCode.Invalid;
                         newSubmodel.Validation.Description =
