@@ -66,6 +66,11 @@ public class SaveDppTests(StandIn standIn) : IClassFixture<StandIn>
         listener.Start();
         var port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
+        // Nothing listens on a second free port, so an image there cannot be reached.
+        using var closed = new TcpListener(IPAddress.Loopback, 0);
+        closed.Start();
+        var closedPort = ((IPEndPoint)closed.LocalEndpoint).Port;
+        closed.Stop();
         using var images = new HttpListener { Prefixes = { $"http://127.0.0.1:{port}/" } };
         images.Start();
         _ = Task.Run(async () =>
@@ -78,14 +83,20 @@ public class SaveDppTests(StandIn standIn) : IClassFixture<StandIn>
             }
         });
 
-        var products = Load(["P1", "Image", "", $"http://127.0.0.1:{port}/p1.png"], ["P2", "Page", "", $"http://127.0.0.1:{port}/p2.html"]);
+        var products = Load(["P1", "Image", "", $"http://127.0.0.1:{port}/p1.png"], ["P2", "Page", "", $"http://127.0.0.1:{port}/p2.html"],
+            ["P3", "Unreachable", "", $"http://127.0.0.1:{closedPort}/p3.png"]);
         NestedDataBuilder.BuildProductHierarchy(products);
-        await Ingest(products[0]);
-        await Ingest(products[1]);
+        foreach (var product in products)
+        {
+            await Ingest(product);
+        }
 
         var thumbnail = (await standIn.Basyx().GetAasByIdAsync(products[0].AasId))["assetInformation"]["defaultThumbnail"];
         Assert.Equal(("image/png", products[0].ImageUrl), ((string)thumbnail["contentType"], (string)thumbnail["path"]));
         Assert.Null((await standIn.Basyx().GetAasByIdAsync(products[1].AasId))["assetInformation"]["defaultThumbnail"]);
+        var unreachable = await standIn.Basyx().GetAasByIdAsync(products[2].AasId);
+        Assert.Null(unreachable["assetInformation"]["defaultThumbnail"]);
+        Assert.Equal(products[2].Submodels["Mechanics"].AasId, (string)Assert.Single(unreachable["submodels"])["keys"][0]["value"]);
         Assert.Contains(await standIn.Mnestix().GetAasListEntriesAsync(), e => e.AasId == products[0].AasId && e.ThumbnailUrl == products[0].ImageUrl);
     }
 }

@@ -163,13 +163,13 @@ namespace Zenmetor.AAS.Mnestix.EtlDemonstrator.Library.DppGeneration
                         submodel["qualifiers"]?.Replace(new JArray());
                         ((JObject)submodel).Property("kind").Value = "Instance";
                         SetSubmodelId(submodel, submodelIds.First());
-                        sm.AasId = submodelIds.First();
 
                         // A null response or blank returned id is treated as failure and stops the
-                        // whole ingestion.
+                        // whole ingestion; the id is stored only once the submodel exists.
                         var createSubResp = await basyxClient.CreateSubmodelAsync(submodel);
                         if (createSubResp == null || string.IsNullOrWhiteSpace(createSubResp.Id))
                             throw new Exception($"Failed to create BOM submodel for product {product.ID}.");
+                        sm.AasId = submodelIds.First();
                     }
                     else
                     {
@@ -277,8 +277,16 @@ namespace Zenmetor.AAS.Mnestix.EtlDemonstrator.Library.DppGeneration
             using var httpClient = new HttpClient();
             using var request = new HttpRequestMessage(HttpMethod.Head, uri);
 
-            // Exceptions thrown by SendAsync are not caught here and propagate to the caller.
-            var response = await httpClient.SendAsync(request);
+            // An unreachable host or a timeout fails the check like an error status does.
+            HttpResponseMessage response;
+            try
+            {
+                response = await httpClient.SendAsync(request);
+            }
+            catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException)
+            {
+                return (false, null);
+            }
             if (!response.IsSuccessStatusCode)
                 return (false, null);
 
