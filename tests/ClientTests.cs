@@ -33,11 +33,10 @@ public class ClientTests(StandIn standIn) : IClassFixture<StandIn>
 
         var manager = new SubmodelManager(await mnestix.GetAllCustomSubmodelsAsync());
         var templateB = manager.GetTemplateNameToIdMap()["TemplateB"];
-        var base64Url = Base64(templateB).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-        Assert.Equal("TemplateB", (string)JObject.Parse(await mnestix.GetCustomSubmodelAsync(base64Url))["idShort"]);
+        Assert.Equal("TemplateB", (string)JObject.Parse(await mnestix.GetCustomSubmodelAsync(Base64Url(templateB)))["idShort"]);
 
         var product = new Product { Submodels = { ["Mechanics"] = new Submodel { Items = { ["length"] = new SubmodelItem { Name = "Length", RawValue = "100" }, ["description"] = new SubmodelItem { Name = "Description", RawValue = "Stahl" } } } } };
-        var response = await mnestix.AddDataToAasAsync(Base64(ids.AasId), new AddDataToAasRequest
+        var response = await mnestix.AddDataToAasAsync(Base64Url(ids.AasId), new AddDataToAasRequest
         {
             Language = "de",
             CustomTemplateIds = [manager.GetTemplateNameToIdMap()["TemplateA"], "urn:test:unknown"],
@@ -61,36 +60,37 @@ public class ClientTests(StandIn standIn) : IClassFixture<StandIn>
         var tooFew = await Assert.ThrowsAsync<HttpRequestException>(() => standIn.Mnestix().GenerateSubmodelIdsAsync(0));
         Assert.Equal("Error 400 on /api/IdGenerator/submodelIds/0: The count must be at least 1.", tooFew.Message);
 
-        await Assert.ThrowsAsync<HttpRequestException>(() => standIn.Mnestix().AddDataToAasAsync(Base64("urn:test:none"), new AddDataToAasRequest()));
+        await Assert.ThrowsAsync<HttpRequestException>(() => standIn.Mnestix().AddDataToAasAsync(Base64Url("urn:test:none"), new AddDataToAasRequest()));
     }
 
     [Fact]
     public async Task BasyxApiClient_CreatesReadsUpdatesAndDeletesShellsSubmodelsAndAssetLinks()
     {
         var basyx = standIn.Basyx();
-        // Its Base64 form holds a '/'.
+        // Their standard Base64 forms hold a '/', which the repository's Base64Url path ids never do.
         const string aasId = "https://example.com/shells?id=1";
-        var reference = new { type = "ModelReference", keys = new[] { new { type = "Submodel", value = "urn:test:sm:1" } } };
+        const string submodelId = "https://example.com/submodels?id=1";
+        var reference = new { type = "ModelReference", keys = new[] { new { type = "Submodel", value = submodelId } } };
 
-        Assert.Equal("urn:test:sm:1", (await basyx.CreateSubmodelAsync(new { id = "urn:test:sm:1", idShort = "First" })).Id);
+        Assert.Equal(submodelId, (await basyx.CreateSubmodelAsync(new { id = submodelId, idShort = "First" })).Id);
         Assert.Equal(aasId, (await basyx.CreateAasAsync(new { id = aasId, idShort = "One", submodels = new[] { reference } })).Id);
-        Assert.Equal(JTokenType.Null, (await basyx.UpdateSubmodelAsync("urn:test:sm:1", new { id = "urn:test:sm:1", idShort = "Renamed" })).Type);
-        Assert.Equal("Renamed", (string)(await basyx.GetSubmodelAsync("urn:test:sm:1"))["idShort"]);
+        Assert.Equal(JTokenType.Null, (await basyx.UpdateSubmodelAsync(submodelId, new { id = submodelId, idShort = "Renamed" })).Type);
+        Assert.Equal("Renamed", (string)(await basyx.GetSubmodelAsync(submodelId))["idShort"]);
         await basyx.UpdateAasAsync(aasId, new { id = aasId, idShort = "Uno", submodels = new[] { reference } });
         Assert.Equal("Uno", (string)(await basyx.GetAasByIdAsync(aasId))["idShort"]);
         Assert.Contains((await basyx.GetAllAasAsync())["result"], s => (string)s["id"] == aasId);
 
-        await basyx.PostAllAssetLinksByIdAsync(Base64(aasId), [new { name = "serialNumber", value = "SN-1" }]);
-        Assert.Equal("SN-1", (string)(await basyx.GetAllAssetLinksByIdAsync(Base64(aasId)))[0]["value"]);
+        await basyx.PostAllAssetLinksByIdAsync(aasId, [new { name = "serialNumber", value = "SN-1" }]);
+        Assert.Equal("SN-1", (string)(await basyx.GetAllAssetLinksByIdAsync(aasId))[0]["value"]);
         Assert.Equal([aasId], (await basyx.GetAllAssetAdministrationShellIdsByAssetLinkAsync(["SN-1"], "1"))["result"].Values<string>());
         Assert.Empty((await basyx.GetAllAssetAdministrationShellIdsByAssetLinkAsync(["SN-2"]))["result"]);
-        await basyx.DeleteAllAssetLinksByIdAsync(Base64(aasId));
-        await Assert.ThrowsAsync<HttpRequestException>(() => basyx.GetAllAssetLinksByIdAsync(Base64(aasId)));
+        await basyx.DeleteAllAssetLinksByIdAsync(aasId);
+        await Assert.ThrowsAsync<HttpRequestException>(() => basyx.GetAllAssetLinksByIdAsync(aasId));
         Assert.NotEmpty((await basyx.GetDescriptionAsync())["profiles"]);
 
-        await basyx.DeleteAasWithSubmodelsAsync(Base64(aasId));
+        await basyx.DeleteAasWithSubmodelsAsync(aasId);
         await Assert.ThrowsAsync<HttpRequestException>(() => basyx.GetAasByIdAsync(aasId));
-        await Assert.ThrowsAsync<HttpRequestException>(() => basyx.GetSubmodelAsync("urn:test:sm:1"));
+        await Assert.ThrowsAsync<HttpRequestException>(() => basyx.GetSubmodelAsync(submodelId));
 
         await basyx.CreateAasAsync(new { id = "urn:test:aas:2" });
         await basyx.CreateSubmodelAsync(new { id = "urn:test:sm:2" });

@@ -15,5 +15,5 @@ public class StandIn : WebApplicationFactory<Program>
 
     public BasyxApiClient Basyx() => new(CreateClient(), ApiKey);
 
-    public static string Base64(string id) => Convert.ToBase64String(Encoding.UTF8.GetBytes(id));
+    public static string Base64Url(string id) => Convert.ToBase64String(Encoding.UTF8.GetBytes(id)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
 }

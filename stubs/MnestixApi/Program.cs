@@ -2,8 +2,9 @@
  * Stand-in for the Mnestix API server and the BaSyx AAS repository it proxies under /repo, which
  * are not available here. It answers the routes that MnestixApiClient and BasyxApiClient call and
  * keeps everything in memory while it runs. Every request must carry the configured X-API-KEY;
- * errors are answered as ProblemDetails. Ids in paths are matched as given, then decoded from
- * Base64 or Base64Url. The custom templates come from the file named by TemplatesFile.
+ * errors are answered as ProblemDetails. Ids in paths are Base64Url of the id, as the repository
+ * expects, so a raw or standard Base64 id is not found. The custom templates come from the file
+ * named by TemplatesFile.
  * Start: dotnet run --project stubs/MnestixApi -- --urls http://127.0.0.1:5080
  */
 using System.Text;
@@ -173,6 +174,8 @@ static IResult Nothing() => Results.Bytes([]);
 
 static string? Decode(string text)
 {
+    if (text.IndexOfAny(['+', '/']) >= 0)
+        return null;
     var base64 = text.Replace('-', '+').Replace('_', '/');
     base64 = base64.PadRight(base64.Length + (4 - base64.Length % 4) % 4, '=');
     try { return Encoding.UTF8.GetString(Convert.FromBase64String(base64)); }
@@ -180,7 +183,7 @@ static string? Decode(string text)
 }
 
 static string? Resolve<T>(Dictionary<string, T> items, string pathId) =>
-    items.ContainsKey(pathId) ? pathId : Decode(pathId) is { } decoded && items.ContainsKey(decoded) ? decoded : null;
+    Decode(pathId) is { } decoded && items.ContainsKey(decoded) ? decoded : null;
 
 IResult Create(Dictionary<string, JsonObject> items, JsonObject item, string path)
 {
@@ -190,7 +193,7 @@ IResult Create(Dictionary<string, JsonObject> items, JsonObject item, string pat
     if (items.ContainsKey(id))
         return Problem(409, "Conflict", $"'{id}' already exists.");
     items[id] = item;
-    return Results.Created(path + Convert.ToBase64String(Encoding.UTF8.GetBytes(id)), item);
+    return Results.Created(path + WebEncoders.Base64UrlEncode(Encoding.UTF8.GetBytes(id)), item);
 }
 
 IResult Get<T>(Dictionary<string, T> items, string id) where T : JsonNode =>

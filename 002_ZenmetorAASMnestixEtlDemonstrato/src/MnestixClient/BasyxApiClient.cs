@@ -74,10 +74,8 @@ public class BasyxApiClient : IBasyxApiClient
     /// <returns>The JSON response as a JToken.</returns>
     public async Task<JToken> GetAasByIdAsync(string aasId)
     {
-        // The shell id goes into the path as standard Base64 of its UTF-8 bytes, not Base64Url, so
-        // "+", "/" and "=" can appear in the segment; a null aasId throws ArgumentNullException
-        // from GetBytes.
-        var encodedAasId = Convert.ToBase64String(Encoding.UTF8.GetBytes(aasId));
+        // A null aasId throws ArgumentNullException from GetBytes.
+        var encodedAasId = EncodeId(aasId);
         var url = $"/repo/shells/{encodedAasId}";
         using var request = new HttpRequestMessage(HttpMethod.Get, url);
         AddApiKeyHeader(request, _apiKey);
@@ -112,7 +110,7 @@ public class BasyxApiClient : IBasyxApiClient
     /// <returns>The JSON response as a JToken.</returns>
     public async Task<JToken> UpdateAasAsync(string aasId, object aasData)
     {
-        var encodedAasId = Convert.ToBase64String(Encoding.UTF8.GetBytes(aasId));
+        var encodedAasId = EncodeId(aasId);
         var url = $"/repo/shells/{encodedAasId}";
         var content = new StringContent(JsonConvert.SerializeObject(aasData), Encoding.UTF8, "application/json");
         using var request = new HttpRequestMessage(HttpMethod.Put, url) { Content = content };
@@ -128,7 +126,7 @@ public class BasyxApiClient : IBasyxApiClient
     /// <returns>The JSON response as a JToken.</returns>
     public async Task<JToken> DeleteAasAsync(string aasId)
     {
-        var encodedAasId = Convert.ToBase64String(Encoding.UTF8.GetBytes(aasId));
+        var encodedAasId = EncodeId(aasId);
         var url = $"/repo/shells/{encodedAasId}";
         using var request = new HttpRequestMessage(HttpMethod.Delete, url);
         AddApiKeyHeader(request, _apiKey);
@@ -143,9 +141,7 @@ public class BasyxApiClient : IBasyxApiClient
     /// <returns>The JSON response as a JToken.</returns>
     public async Task<JToken> GetSubmodelAsync(string submodelId)
     {
-        // Unlike the update call, this id goes into the path unencoded, so the caller must pass it
-        // already in the form the server expects.
-        var url = $"/repo/submodels/{submodelId}";
+        var url = $"/repo/submodels/{EncodeId(submodelId)}";
         using var request = new HttpRequestMessage(HttpMethod.Get, url);
         AddApiKeyHeader(request, _apiKey);
         var response = await _httpClient.SendAsync(request);
@@ -175,9 +171,7 @@ public class BasyxApiClient : IBasyxApiClient
     /// <returns>The JSON response as a JToken.</returns>
     public async Task<JToken?> UpdateSubmodelAsync(string submodelId, object submodelData)
     {
-        // Only the update encodes the submodel id; GetSubmodelAsync and DeleteSubmodelAsync take
-        // it as given, so the same raw id cannot be used for all three.
-        var encodedSubmodelId = Convert.ToBase64String(Encoding.UTF8.GetBytes(submodelId));
+        var encodedSubmodelId = EncodeId(submodelId);
         var url = $"/repo/submodels/{encodedSubmodelId}";
         var content = new StringContent(JsonConvert.SerializeObject(submodelData), Encoding.UTF8, "application/json");
         using var request = new HttpRequestMessage(HttpMethod.Put, url) { Content = content };
@@ -193,8 +187,7 @@ public class BasyxApiClient : IBasyxApiClient
     /// <returns>The JSON response as a JToken.</returns>
     public async Task<JToken?> DeleteSubmodelAsync(string submodelId)
     {
-        // The id is used as given here, the same as in GetSubmodelAsync.
-        var url = $"/repo/submodels/{submodelId}";
+        var url = $"/repo/submodels/{EncodeId(submodelId)}";
         using var request = new HttpRequestMessage(HttpMethod.Delete, url);
         AddApiKeyHeader(request, _apiKey);
         var response = await _httpClient.SendAsync(request);
@@ -208,10 +201,8 @@ public class BasyxApiClient : IBasyxApiClient
     /// <returns>The JSON response of the final delete request as a JToken.</returns>
     public async Task<JToken?> DeleteAasWithSubmodelsAsync(string aasId)
     {
-        // This url is used unencoded for both the GET and the final DELETE, so aasId must already
-        // be in the server's path form, whereas GetAasByIdAsync and DeleteAasAsync encode it
-        // themselves.
-        var url = $"/repo/shells/{aasId}";
+        // This url is used for both the GET and the final DELETE.
+        var url = $"/repo/shells/{EncodeId(aasId)}";
         using var requestAas = new HttpRequestMessage(HttpMethod.Get, url);
 
         AddApiKeyHeader(requestAas, _apiKey);
@@ -240,9 +231,9 @@ public class BasyxApiClient : IBasyxApiClient
                     var submodelId = keys[0]?["value"]?.ToString();
                     if (!string.IsNullOrEmpty(submodelId))
                     {
-                        // The id read from the shell is put into the path unencoded, the same form
-                        // DeleteSubmodelAsync uses.
-                        var delUrl = $"/repo/submodels/{submodelId}";
+                        // The id read from the shell is encoded the same way DeleteSubmodelAsync
+                        // encodes it.
+                        var delUrl = $"/repo/submodels/{EncodeId(submodelId)}";
                         using (var delRequest = new HttpRequestMessage(HttpMethod.Delete, delUrl))
                         {
                             AddApiKeyHeader(delRequest, _apiKey);
@@ -274,9 +265,7 @@ public class BasyxApiClient : IBasyxApiClient
     /// <returns>A JToken containing the list of asset links.</returns>
     public async Task<JToken> GetAllAssetLinksByIdAsync(string aasIdentifier)
     {
-        // The id is inserted unencoded; a value containing "/" or "?" changes the path or starts a
-        // query string.
-        var url = $"/repo/lookup/shells/{aasIdentifier}";
+        var url = $"/repo/lookup/shells/{EncodeId(aasIdentifier)}";
         using var request = new HttpRequestMessage(HttpMethod.Get, url);
         AddApiKeyHeader(request, _apiKey);
         var response = await _httpClient.SendAsync(request);
@@ -291,7 +280,7 @@ public class BasyxApiClient : IBasyxApiClient
     /// <returns>A JToken containing the result of the operation.</returns>
     public async Task<JToken> PostAllAssetLinksByIdAsync(string aasIdentifier, List<object> assetIdentifiers)
     {
-        var url = $"/repo/lookup/shells/{aasIdentifier}";
+        var url = $"/repo/lookup/shells/{EncodeId(aasIdentifier)}";
         var content = new StringContent(JsonConvert.SerializeObject(assetIdentifiers), Encoding.UTF8, "application/json");
         using var request = new HttpRequestMessage(HttpMethod.Post, url) { Content = content };
         AddApiKeyHeader(request, _apiKey);
@@ -305,7 +294,7 @@ public class BasyxApiClient : IBasyxApiClient
     /// <param name="aasIdentifier">The AAS ID whose asset links are to be deleted.</param>
     public async Task DeleteAllAssetLinksByIdAsync(string aasIdentifier)
     {
-        var url = $"/repo/lookup/shells/{aasIdentifier}";
+        var url = $"/repo/lookup/shells/{EncodeId(aasIdentifier)}";
         using var request = new HttpRequestMessage(HttpMethod.Delete, url);
         AddApiKeyHeader(request, _apiKey);
         var response = await _httpClient.SendAsync(request);
@@ -415,6 +404,15 @@ public class BasyxApiClient : IBasyxApiClient
         return JToken.Parse(stringContent);
     }
 
+
+    /// <summary>
+    /// Encodes an id for a path segment the way the repository expects: Base64Url of its UTF-8
+    /// bytes without padding, so no "/", "+" or "=" reaches the path.
+    /// </summary>
+    private static string EncodeId(string id)
+    {
+        return Convert.ToBase64String(Encoding.UTF8.GetBytes(id)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+    }
 
     /// <summary>
     /// Adds the API key header to the request using the X-API-KEY custom header.
