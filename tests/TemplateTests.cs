@@ -53,7 +53,7 @@ public class TemplateTests
             }
         };
 
-        var data = NestedDataBuilder.BuildNestedData(product);
+        var data = (Dictionary<string, object>)NestedDataBuilder.BuildNestedData(product)["data"];
 
         Assert.Equal("100", ((Dictionary<string, object>)data["size"])["LENGTH"]);
         Assert.Equal("", data["Width"]);

@@ -98,7 +98,7 @@ app.MapPost("/api/DataIngest/{**aasId}", (string aasId, DataIngestRequest reques
             continue;
         }
         var instance = AddInstance(shells[key], template);
-        Fill(instance, request.Data, string.IsNullOrWhiteSpace(request.Language) ? "en" : request.Language);
+        Fill(instance, request.Data?["data"], string.IsNullOrWhiteSpace(request.Language) ? "en" : request.Language);
         results.Add(new JsonObject { ["templateId"] = templateId, ["success"] = true, ["generatedSubmodelId"] = (string?)instance["id"] });
     }
     return Results.Ok(new JsonObject { ["results"] = results });
@@ -238,7 +238,8 @@ JsonObject AddInstance(JsonObject shell, JsonObject template)
 }
 
 // Gives each element whose SMT/MappingInfo variable is found in the data that value; the variable
-// is looked up by its underscore-separated parts, as NestedDataBuilder nests them.
+// is looked up by its underscore-separated parts in the "data" entry, as NestedDataBuilder nests
+// them.
 static void Fill(JsonNode? node, JsonNode? data, string language)
 {
     if (node is JsonArray array)

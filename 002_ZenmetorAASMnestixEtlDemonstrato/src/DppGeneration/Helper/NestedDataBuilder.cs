@@ -18,7 +18,8 @@ namespace Zenmetor.AAS.Mnestix.EtlDemonstrator.Library.DppGeneration.Helper
     {
         /// <summary>
         /// Walks every item of every submodel, skipping null submodels, null items and blank names,
-        /// and inserts each raw value under its name's path; a null value becomes an empty string.
+        /// and inserts each raw value under its name's path in the "data" entry; a null value
+        /// becomes an empty string.
         /// </summary>
         public static Dictionary<string, object> BuildNestedData(Product product)
         {
@@ -47,7 +48,7 @@ namespace Zenmetor.AAS.Mnestix.EtlDemonstrator.Library.DppGeneration.Helper
                     InsertValue(dataDict, nameKey, rawVal);
                 }
             }
-            result = dataDict;
+            result["data"] = dataDict;
 
             return result;
         }
