@@ -62,17 +62,19 @@ public class SaveDppTests(StandIn standIn) : IClassFixture<StandIn>
     [Fact]
     public async Task SaveDpp_SetsTheThumbnailOnlyForAnImage()
     {
-        using var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        // Nothing listens on a second free port, so an image there cannot be reached.
-        using var closed = new TcpListener(IPAddress.Loopback, 0);
-        closed.Start();
-        var closedPort = ((IPEndPoint)closed.LocalEndpoint).Port;
-        closed.Stop();
+        static int FreePort()
+        {
+            using var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+        var port = FreePort();
         using var images = new HttpListener { Prefixes = { $"http://127.0.0.1:{port}/" } };
         images.Start();
+        // Nothing listens on a second free port, so an image there cannot be reached.
+        var closedPort = FreePort();
         _ = Task.Run(async () =>
         {
             while (images.IsListening)
