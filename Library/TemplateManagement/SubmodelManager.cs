@@ -13,14 +13,14 @@ namespace Zenmetor.AAS.Mnestix.EtlDemonstrator.Library.TemplateManagement
         public SubmodelManager(string customTemplatesJson)
         {
             _mappings = ParseCustomTemplates(customTemplatesJson);
-            _nameMapping = createtTemplateNameToIdMap();
+            _nameMapping = CreateTemplateNameToIdMap();
         }
 
         public List<SubmodelMapping> GetSubmodelMappings() => _mappings;
 
         public Dictionary<string, string> GetTemplateNameToIdMap() => _nameMapping;
 
-        private Dictionary<string, string> createtTemplateNameToIdMap()
+        private Dictionary<string, string> CreateTemplateNameToIdMap()
         {
             var map = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             foreach (var m in _mappings)
