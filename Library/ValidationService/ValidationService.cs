@@ -15,14 +15,14 @@ public class ValidationService : IValidationService
         {
             ValidateProduct(prod, summary);
 
-            foreach (var sub_entry in prod.Submodels)
+            foreach (var subEntry in prod.Submodels)
             {
-                var sub = sub_entry.Value;
+                var sub = subEntry.Value;
                 ValidateSubmodel(sub, summary);
 
-                foreach (var item_entry in sub.Items)
+                foreach (var itemEntry in sub.Items)
                 {
-                    var item = item_entry.Value;
+                    var item = itemEntry.Value;
                     ValidateSubmodelItem(item, summary);
                 }
             }
