@@ -39,7 +39,7 @@ namespace Zenmetor.AAS.Mnestix.EtlDemonstrator.Library.DppGeneration
                 var aasIds = await apiClient.GenerateAasIdsAsync();
                 var assetDiscoveryId = aasIds.AssetIdShort;
                 product.AasId = aasIds.AasId;
-                var createdAas = await apiClient.CreateAasAsync(assetDiscoveryId);
+                await apiClient.CreateAasAsync(assetDiscoveryId);
             }
             
             // Fills templates for every submodel except the reserved bill-of-material key, whose

@@ -237,8 +237,7 @@ namespace Zenmetor.AAS.Mnestix.EtlDemonstrator.Library.DppGeneration.Helper
             // Serialised with System.Text.Json and parsed back with Newtonsoft, because the
             // callers edit the result as a JToken.
             string jsonOutput = System.Text.Json.JsonSerializer.Serialize(bomJsonObj, new JsonSerializerOptions { WriteIndented = true});
-            JToken outJson =  JToken.Parse(jsonOutput);
-            return outJson;
+            return JToken.Parse(jsonOutput);
         }
     }
 }
