@@ -11,10 +11,10 @@ namespace Zenmetor.AAS.Mnestix.EtlDemonstrator.Library.DppGeneration
     public interface IProductDataIngestionLogic
     {
         /// <summary>
-        /// Ingests a single product and its submodels into the BaSyx/Mnestix environment in 3 phases:
-        ///   Phase 3a (pre-submodels): Update existing or create new AAS
-        ///   Phase 3b (submodels): Computes paths, memorizes submodel IDs and upserts submodels
-        ///   Phase 3c (finish): Attach submodels to product AAS, push the product AAS, and update the product's Qr-Code and Type
+        /// Ingests a single product and its submodels into the BaSyx/Mnestix environment in three phases:
+        ///   Pre-submodels: Update existing or create new AAS
+        ///   Submodels: Computes paths, memorizes submodel IDs and upserts submodels
+        ///   Finish: Attach submodels to product AAS, push the product AAS, and update the product's Qr-Code and Type
         /// </summary>
         /// <param name="product">The product containing all submodel information.</param>
         /// <param name="apiClient">Client for Mnestix API calls.</param>
