@@ -14,7 +14,7 @@ namespace Zenmetor.AAS.Mnestix.EtlDemonstrator.Library.DataAccess
             var workbook = new XSSFWorkbook();
 
             // 1) Create the products sheet
-            var productsSheet = workbook.CreateSheet("products");
+            var productsSheet = workbook.CreateSheet(ConfigConstants.ProductsSheet);
             CreateProductsSheet(productsSheet, products);
 
             // 2) For each submodel in the entire set, create a sheet
@@ -40,13 +40,13 @@ namespace Zenmetor.AAS.Mnestix.EtlDemonstrator.Library.DataAccess
         private static void CreateProductsSheet(NPOI.SS.UserModel.ISheet sheet, List<Product> products)
         {
             var headerRow = sheet.CreateRow(0);
-            headerRow.CreateCell(0).SetCellValue("id");
-            headerRow.CreateCell(1).SetCellValue("parentid");
-            headerRow.CreateCell(2).SetCellValue("aasid");
-            headerRow.CreateCell(3).SetCellValue("aasshortid");
-            headerRow.CreateCell(4).SetCellValue("name");
-            headerRow.CreateCell(5).SetCellValue("type");
-            headerRow.CreateCell(6).SetCellValue("imageurl");
+            headerRow.CreateCell(0).SetCellValue(ConfigConstants.ColumnId);
+            headerRow.CreateCell(1).SetCellValue(ConfigConstants.ColumnParentId);
+            headerRow.CreateCell(2).SetCellValue(ConfigConstants.ColumnAasId);
+            headerRow.CreateCell(3).SetCellValue(ConfigConstants.ColumnAasShortId);
+            headerRow.CreateCell(4).SetCellValue(ConfigConstants.ColumnName);
+            headerRow.CreateCell(5).SetCellValue(ConfigConstants.ColumnType);
+            headerRow.CreateCell(6).SetCellValue(ConfigConstants.ColumnImageUrl);
 
             int rowIndex = 1;
             foreach (var product in products)
@@ -89,9 +89,9 @@ namespace Zenmetor.AAS.Mnestix.EtlDemonstrator.Library.DataAccess
 
             // 2) Create header row
             var headerRow = sheet.CreateRow(0);
-            headerRow.CreateCell(0).SetCellValue("id");
-            headerRow.CreateCell(1).SetCellValue("template");
-            headerRow.CreateCell(2).SetCellValue("aasid");
+            headerRow.CreateCell(0).SetCellValue(ConfigConstants.ColumnId);
+            headerRow.CreateCell(1).SetCellValue(ConfigConstants.ColumnTemplate);
+            headerRow.CreateCell(2).SetCellValue(ConfigConstants.ColumnAasId);
 
             int colIndex = 3;
             var itemNameList = new List<string>(itemDisplayNames);

@@ -8,6 +8,7 @@
  * recreates.
  */
 using Newtonsoft.Json.Linq;
+using Zenmetor.AAS.Mnestix.EtlDemonstrator.Library.DataAccess;
 using Zenmetor.AAS.Mnestix.EtlDemonstrator.Library.DppGeneration.Helper;
 using Zenmetor.AAS.Mnestix.EtlDemonstrator.Library.Models;
 using Zenmetor.AAS.Mnestix.EtlDemonstrator.Library.MnestixClient;
@@ -53,7 +54,7 @@ namespace Zenmetor.AAS.Mnestix.EtlDemonstrator.Library.DppGeneration
             {
                 // An existing reserved entry keeps its AasId, so the bill of material is later
                 // updated in place rather than created again.
-                if (product.Submodels.TryGetValue("BOM_RESERVED", out var reservedSm) && reservedSm != null)
+                if (product.Submodels.TryGetValue(ConfigConstants.ReservedBomName, out var reservedSm) && reservedSm != null)
                 {
                     reservedSm.FilledTemplate = filledTemplate;
                 }
@@ -61,7 +62,7 @@ namespace Zenmetor.AAS.Mnestix.EtlDemonstrator.Library.DppGeneration
                 {
                     // A new entry has no AasId, so AddProductSubmodels will generate an id and
                     // create the submodel.
-                    product.Submodels["BOM_RESERVED"] = new Submodel
+                    product.Submodels[ConfigConstants.ReservedBomName] = new Submodel
                     {
                         FilledTemplate = filledTemplate
                     };
@@ -86,7 +87,7 @@ namespace Zenmetor.AAS.Mnestix.EtlDemonstrator.Library.DppGeneration
                 throw new Exception($"Product {product.ID} has no AasId; cannot upload submodels.");
 
             //Create all
-            foreach (var smKvp in product.Submodels.Where(k => string.Compare(k.Key, "BOM_RESERVED", StringComparison.OrdinalIgnoreCase) != 0))
+            foreach (var smKvp in product.Submodels.Where(k => string.Compare(k.Key, ConfigConstants.ReservedBomName, StringComparison.OrdinalIgnoreCase) != 0))
             {
                 var sm = smKvp.Value;
 
