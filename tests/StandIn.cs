@@ -1,5 +1,6 @@
 using System.Text;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.WebUtilities;
 using Zenmetor.AAS.Mnestix.EtlDemonstrator.Library.MnestixClient;
 
 namespace Zenmetor.AAS.Mnestix.EtlDemonstrator.Tests;
@@ -15,5 +16,5 @@ public class StandIn : WebApplicationFactory<Program>
 
     public BasyxApiClient Basyx() => new(CreateClient(), ApiKey);
 
-    public static string Base64Url(string id) => Convert.ToBase64String(Encoding.UTF8.GetBytes(id)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+    public static string Base64Url(string id) => WebEncoders.Base64UrlEncode(Encoding.UTF8.GetBytes(id));
 }

@@ -176,9 +176,7 @@ static string? Decode(string text)
 {
     if (text.IndexOfAny(['+', '/']) >= 0)
         return null;
-    var base64 = text.Replace('-', '+').Replace('_', '/');
-    base64 = base64.PadRight(base64.Length + (4 - base64.Length % 4) % 4, '=');
-    try { return Encoding.UTF8.GetString(Convert.FromBase64String(base64)); }
+    try { return Encoding.UTF8.GetString(WebEncoders.Base64UrlDecode(text)); }
     catch (FormatException) { return null; }
 }
 
